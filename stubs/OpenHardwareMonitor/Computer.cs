@@ -78,7 +78,7 @@ namespace OpenHardwareMonitor.Hardware
             totalTime = kernelTime + userTime;
         }
 
-        [DllImport("kernel32.dll", SetLastError = true)]
+        [DllImport("kernel32.dll")]
         private static extern bool GetSystemTimes(out ulong idleTime, out ulong kernelTime, out ulong userTime);
     }
 
@@ -105,7 +105,7 @@ namespace OpenHardwareMonitor.Hardware
             public ulong AvailPhys;
         }
 
-        [DllImport("kernel32.dll", SetLastError = true)]
+        [DllImport("kernel32.dll")]
         private static extern bool GlobalMemoryStatusEx(ref MemoryStatus status);
     }
 }
