@@ -114,6 +114,14 @@ namespace HardwareMonitor2
             _updateTimer.Start();
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            // Stops the readings and releases the hardware monitor with the window.
+            _updateTimer.Stop();
+            _computer.Close();
+            base.OnClosed(e);
+        }
+
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove requires the left button to be held down, so other buttons are ignored
@@ -218,10 +226,15 @@ namespace HardwareMonitor2
                     hardwareItem.HardwareType == HardwareType.GpuAti)
                 {
                     hardwareItem.Update();
+                    // The first Load sensor is the GPU core's; those after it are the memory
+                    // controller, video engine and memory loads.
                     foreach (var sensor in hardwareItem.Sensors)
                     {
                         if (sensor.SensorType == SensorType.Load)
+                        {
                             value = sensor.Value ?? 0;
+                            break;
+                        }
                     }
                 }
             }

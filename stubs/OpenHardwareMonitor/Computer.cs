@@ -47,6 +47,12 @@ namespace OpenHardwareMonitor.Hardware
             if (GPUEnabled) Hardware.Add(new HardwareItem(HardwareType.GpuNvidia));
             if (RAMEnabled) Hardware.Add(new RamItem());
         }
+
+        // Nothing is held open here beyond the items, so closing releases them.
+        public void Close()
+        {
+            Hardware.Clear();
+        }
     }
 
     internal class CpuItem : HardwareItem
